@@ -27,6 +27,19 @@ public class BallisticSettings
     public float Gravity => Mathf.Abs(Physics.gravity.y) * gravityScale;
 }
 
+// Soluzione di tiro: valid resta false quando il bersaglio e' fuori portata.
+// Launch solution: valid stays false when the target is out of reach.
+public struct BallisticSolution
+{
+    public bool valid;
+    public float speed;
+    public float angleDeg;
+    public float flightTime;
+    public Vector3 aimPoint;
+    public Vector3 launchDirection;
+    public Vector3 initialVelocity;
+}
+
 public static class BallisticPredictor
 {
     public static Vector3 PositionAt(Vector3 origin, Vector3 v0, float g, float t)

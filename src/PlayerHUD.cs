@@ -173,8 +173,8 @@ public class PlayerHUD : MonoBehaviour
                 Material baseMat = warningMaterialA != null ? warningMaterialA : icon.material;
                 if (baseMat != null)
                 {
-                    warningMatAInstance = new Material(baseMat);
-
+                    // All A icons share one copy, so they blink together.
+                    if (warningMatAInstance == null) warningMatAInstance = new Material(baseMat);
                     icon.material = warningMatAInstance;
                 }
             }

@@ -122,7 +122,7 @@ public class SwarmManager : MonoBehaviour
     {
         foreach (DroneBoid drone in allDrones)
         {
-            if (drone.currentState == DroneBoid.DroneState.Dormant)
+            if (drone.currentState == DroneBoid.DroneState.ShutDown)
             {
                 if (Vector3.Distance(drone.transform.position, alertPosition) <= alertRadius)
                     drone.TriggerWakeUp();

@@ -6,6 +6,16 @@
  */
 using UnityEngine;
 
+// Resultado de la evaluación: empuje lateral y límite de velocidad
+// Result of one evaluation: sideways push and speed limit for this car.
+public struct VehicleInteractionResult
+{
+    public Vector3 evasionForce;
+    public float speedFactor;
+    public bool isHeadOn;
+    public bool isYielding;
+}
+
 // Análisis de evasión de coches
 public class VehicleFlockingSeparation : MonoBehaviour
 {

@@ -86,7 +86,7 @@ public class VictoryUI : MonoBehaviour
 
         FreezePlayer(player);
 
-        GameManager.Instance?.SetState(GameState.LevelCompleted);
+        GameManager.Instance?.SetState(GameState.GameWon);
         // Freezes scaled time; everything after this must use unscaled time or realtime waits.
         Time.timeScale = 0f;
 

@@ -1,0 +1,58 @@
+// Stand-in for the Unity engine: Rigidbody (velocity, pose, forces, flags the physics step reads),
+// Rigidbody2D (velocity only) and the force and interpolation enums.
+using System;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+
+    public class Rigidbody : Component
+    {
+        [field: NonSerialized] public Vector3 linearVelocity { get; set; }
+        [NonSerialized] internal Vector3 angularVelocity;
+
+        public float mass { get; set; } = 1f;
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public bool freezeRotation { get; set; }
+        public float linearDamping { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+
+        // A body moves its own transform.
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
+
+        public void AddForce(Vector3 force, ForceMode mode) => linearVelocity += Change(force, mode);
+        public void AddTorque(Vector3 torque, ForceMode mode) => angularVelocity += Change(torque, mode);
+
+        private Vector3 Change(Vector3 v, ForceMode mode)
+        {
+            switch (mode)
+            {
+                case ForceMode.Force: return v * (Time.fixedDeltaTime / mass);
+                case ForceMode.Acceleration: return v * Time.fixedDeltaTime;
+                case ForceMode.Impulse: return v / mass;
+                default: return v;
+            }
+        }
+
+        // One physics step of free motion: gravity, damping, then velocity moves the transform.
+        internal void Integrate(float dt)
+        {
+            if (useGravity) linearVelocity += Physics.gravity * dt;
+            linearVelocity *= Mathf.Clamp01(1f - linearDamping * dt);
+            transform.position += linearVelocity * dt;
+            float w = angularVelocity.magnitude;
+            if (freezeRotation || w < 1e-6f) return;
+            transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, angularVelocity / w) * transform.rotation;
+            angularVelocity *= Mathf.Clamp01(1f - 0.05f * dt);
+        }
+    }
+
+    public class Rigidbody2D : Component
+    {
+        [field: NonSerialized] public Vector2 linearVelocity { get; set; }
+    }
+}
