@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems (EventSystem with its selection, event
 // data, the handler interfaces) and the dispatch of an event to an object's handler components.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
@@ -23,15 +24,15 @@ namespace UnityEngine.EventSystems
     {
         [NonSerialized] private GameObject selected;
 
-        public static EventSystem current { get; private set; }
+        // The enabled event systems in the order they were enabled: the first is current, so a second
+        // one (a duplicate in a reloaded scene) coming and going leaves the first in charge.
+        private static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
+
+        public static EventSystem current => enabledSystems.Count > 0 ? enabledSystems[0] : null;
         public GameObject currentSelectedGameObject => selected;
 
-        private void OnEnable() => current = this;
-
-        private void OnDisable()
-        {
-            if (current == this) current = null;
-        }
+        private void OnEnable() => enabledSystems.Add(this);
+        private void OnDisable() => enabledSystems.Remove(this);
 
         // Selecting the object already selected sends nothing.
         public void SetSelectedGameObject(GameObject selection)
