@@ -32,7 +32,6 @@ namespace UnityEngine
         public static string DataPath => Application.persistentDataPath;
         public static IReadOnlyList<string> Logs => Debug.Lines;
         public static bool QuitRequested => Engine.QuitRequested;
-        public static Action<string> LogPrinter { get => Debug.Printer; set => Debug.Printer = value; }
 
         // ---------------- Scenes ----------------
         public static void RegisterScene(string name, Action builder) => Engine.SceneBuilders[name] = builder;

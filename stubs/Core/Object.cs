@@ -9,7 +9,6 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
 
     public class Object
     {
@@ -55,8 +54,6 @@ namespace UnityEngine
         public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
             => Engine.Components.OfType<T>().Where(c => Engine.Findable(c as Component, findObjectsInactive == FindObjectsInactive.Include)).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-            => FindObjectsByType<T>(findObjectsInactive);
 
         // ---------------- Instantiate ----------------
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);

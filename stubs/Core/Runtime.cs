@@ -39,7 +39,6 @@ namespace UnityEngine
     public static class Debug
     {
         internal static readonly List<string> Lines = new List<string>();
-        internal static Action<string> Printer = Console.WriteLine;
 
         public static void Log(object message) => Write("", message);
         public static void Log(object message, Object context) => Write("", message);
@@ -52,7 +51,7 @@ namespace UnityEngine
         {
             string line = prefix + message;
             Lines.Add(line);
-            Printer?.Invoke(line);
+            Console.WriteLine(line);
         }
     }
 

@@ -1,19 +1,15 @@
-// Stand-in for the Unity engine: AnimationCurve with Keyframe (cubic Hermite), Gradient with its colour and alpha keys.
+// Stand-in for the Unity engine: AnimationCurve with its Keyframes and Gradient with its colour and alpha keys, kept as data.
 namespace UnityEngine
 {
     public struct Keyframe
     {
         public float time;
         public float value;
-        public float inTangent;
-        public float outTangent;
 
-        public Keyframe(float time, float value, float inTangent = 0f, float outTangent = 0f)
+        public Keyframe(float time, float value)
         {
             this.time = time;
             this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
         }
     }
 
@@ -30,35 +26,6 @@ namespace UnityEngine
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-
-        // Keys are taken in time order; outside them the end values hold.
-        public float Evaluate(float t)
-        {
-            if (keys.Length == 0)
-            {
-                return 0f;
-            }
-            if (t <= keys[0].time)
-            {
-                return keys[0].value;
-            }
-            for (int i = 1; i < keys.Length; i++)
-            {
-                Keyframe k0 = keys[i - 1], k1 = keys[i];
-                if (t <= k1.time)
-                {
-                    float dt = k1.time - k0.time;
-                    if (dt <= 0f)
-                    {
-                        return k1.value;
-                    }
-                    float s = (t - k0.time) / dt, s2 = s * s, s3 = s2 * s;
-                    return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * dt * k0.outTangent
-                        + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * dt * k1.inTangent;
-                }
-            }
-            return keys[keys.Length - 1].value;
         }
     }
 
@@ -97,31 +64,5 @@ namespace UnityEngine
             this.alphaKeys = alphaKeys;
         }
 
-        // Linear blend between neighbouring keys, taken in time order.
-        public Color Evaluate(float t)
-        {
-            Color c = colorKeys[colorKeys.Length - 1].color;
-            for (int i = 0; i < colorKeys.Length; i++)
-            {
-                if (t <= colorKeys[i].time)
-                {
-                    c = i == 0 ? colorKeys[0].color : Color.Lerp(colorKeys[i - 1].color, colorKeys[i].color,
-                        Mathf.InverseLerp(colorKeys[i - 1].time, colorKeys[i].time, t));
-                    break;
-                }
-            }
-            float a = alphaKeys[alphaKeys.Length - 1].alpha;
-            for (int i = 0; i < alphaKeys.Length; i++)
-            {
-                if (t <= alphaKeys[i].time)
-                {
-                    a = i == 0 ? alphaKeys[0].alpha : Mathf.Lerp(alphaKeys[i - 1].alpha, alphaKeys[i].alpha,
-                        Mathf.InverseLerp(alphaKeys[i - 1].time, alphaKeys[i].time, t));
-                    break;
-                }
-            }
-            c.a = a;
-            return c;
-        }
     }
 }

@@ -71,7 +71,6 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         public void SetTextureOffset(string name, Vector2 value) => offsets[Shader.PropertyToID(name)] = value;
-        public Vector2 GetTextureOffset(string name) => offsets.TryGetValue(Shader.PropertyToID(name), out var v) ? v : default;
     }
 
     public enum TextureFormat { RGBA32 }
@@ -96,7 +95,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
     }
 

@@ -91,7 +91,6 @@ namespace UnityEngine
                 ps.bursts[index] = burst;
             }
 
-            public Burst GetBurst(int index) => ps.bursts[index];
         }
 
         public struct ShapeModule

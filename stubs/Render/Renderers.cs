@@ -33,8 +33,6 @@ namespace UnityEngine
     {
         private Vector3[] positions = new Vector3[2];
 
-        public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
-
         public void SetPosition(int index, Vector3 position)
         {
             if (index < 0 || index >= positions.Length) Debug.LogError($"LineRenderer.SetPosition index {index} out of bounds");
