@@ -1,6 +1,6 @@
 // The scenes of the build, written as code: each builder creates the GameObjects and components the
 // scene holds and sets their serialized fields as the scene file would. Art and sound are blank
-// placeholders. The tests reuse these builders; objects keep the names used here.
+// placeholders. Objects keep the names used here, so commands and checks can find them.
 using System.Collections.Generic;
 using System.Reflection;
 using TMPro;
