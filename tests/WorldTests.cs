@@ -484,8 +484,8 @@ public class WorldTests
         Assert.True(Vector3.Distance(dMin, new Vector3(-8f, -3f, -6f)) < 0.2f && Vector3.Distance(dMax, new Vector3(8f, 3f, 6f)) < 0.2f, $"{dMin} {dMax}");
 
         // Seven seconds of spin: station 5 deg/s and star 10 deg/s about Y, core and ring 30 deg/s opposite ways about Z.
-        Assert.Equal(35f, station.eulerAngles.y, 1);
-        Assert.Equal(70f, star.eulerAngles.y, 1);
+        Assert.Equal(35f, station.rotation.eulerAngles.y, 1);
+        Assert.Equal(70f, star.rotation.eulerAngles.y, 1);
         Assert.Equal(150f, core.localEulerAngles.z, 1);
         Assert.Equal(210f, ring.localEulerAngles.z, 1);
     }

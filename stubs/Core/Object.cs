@@ -56,12 +56,7 @@ namespace UnityEngine
             => Engine.Components.OfType<T>().Where(c => Engine.Findable(c as Component, findObjectsInactive == FindObjectsInactive.Include)).ToArray();
 
         // ---------------- Instantiate ----------------
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return Clone(original, parent, worldPositionStays, null, null);
-        }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
@@ -70,15 +65,7 @@ namespace UnityEngine
         private static T Clone<T>(T original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation) where T : Object
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source == null)
-            {
-                // Assets such as materials: a plain member-wise copy.
-                var copy = (Object)original.MemberwiseCloneObject();
-                copy.destroyed = false;
-                copy.name = original.name + "(Clone)";
-                return (T)copy;
-            }
+            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
 
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject clone;
@@ -103,8 +90,6 @@ namespace UnityEngine
             if (original is GameObject) return (T)(Object)clone;
             return (T)map[original];
         }
-
-        private object MemberwiseCloneObject() => MemberwiseClone();
 
         private static GameObject CloneHierarchy(GameObject src, Dictionary<object, object> map)
         {

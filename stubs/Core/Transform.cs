@@ -15,11 +15,7 @@ namespace UnityEngine
         [NonSerialized] internal Quaternion localRotationField = Quaternion.identity;
         [NonSerialized] internal Vector3 localScaleField = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentField;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentField;
 
         public Transform root
         {
@@ -116,12 +112,6 @@ namespace UnityEngine
             set => localRotationField = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => parentField == null ? localScaleField : Vector3.Scale(parentField.lossyScale, localScaleField);
 
         public Vector3 forward
@@ -149,7 +139,6 @@ namespace UnityEngine
 
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
         public void Rotate(Vector3 eulers, Space relativeTo)
         {

@@ -115,6 +115,5 @@ namespace UnityEngine
         public float brakeTorque { get; set; }
 
         internal override bool HasShape => false;
-        internal override Shape ShapeAt(Vector3 pos, Quaternion rot) => new Shape { sphere = true, center = pos };
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         [field: NonSerialized] public Vector3 linearVelocity { get; set; }
         [NonSerialized] internal Vector3 angularVelocity;
 
-        public float mass { get; set; } = 1f;
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public bool freezeRotation { get; set; }
@@ -27,13 +26,13 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode) => linearVelocity += Change(force, mode);
         public void AddTorque(Vector3 torque, ForceMode mode) => angularVelocity += Change(torque, mode);
 
+        // Forces act on a body of mass 1, the engine's default.
         private Vector3 Change(Vector3 v, ForceMode mode)
         {
             switch (mode)
             {
-                case ForceMode.Force: return v * (Time.fixedDeltaTime / mass);
+                case ForceMode.Force:
                 case ForceMode.Acceleration: return v * Time.fixedDeltaTime;
-                case ForceMode.Impulse: return v / mass;
                 default: return v;
             }
         }
