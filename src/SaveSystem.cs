@@ -27,7 +27,16 @@ public static class SaveSystem
         EnsureSaveFileExists();
 
         string json = File.ReadAllText(SavePath);
-        LevelProgressData data = JsonUtility.FromJson<LevelProgressData>(json);
+        LevelProgressData data;
+        try
+        {
+            data = JsonUtility.FromJson<LevelProgressData>(json);
+        }
+        catch (System.ArgumentException)
+        {
+            // Texto que no es JSON válido (p. ej. cortado al escribirse): cuenta como archivo corrupto.
+            data = null;
+        }
 
         // Si el archivo está corrupto o falta la clave esperada, restaurar desde plantilla
         if (data == null || data.levels == null)

@@ -446,18 +446,25 @@ public class MenuTests
         Assert.Equal("Nivel2", PlayerPrefs.GetString("SCENE_TO_LOAD"));
     }
 
-    [Fact]
-    public void LevelSave_WithoutItsLevelsArrayIsRestoredFromTheTemplate()
+    [Theory]
+    [InlineData("{\"niveles\": [2, 2, 2]}")]
+    [InlineData("{\"levels\": [2, 1,")]
+    [InlineData("")]
+    public void LevelSave_ThatIsDamagedIsRestoredFromTheTemplate(string damaged)
     {
         EngineHost.Reset();
         LevelSelectScene();
-        File.WriteAllText(SavePath, "{\"niveles\": [2, 2, 2]}");
+        Scenes("Loading");
+        File.WriteAllText(SavePath, damaged);
 
         EngineHost.LoadScene("MenuNiveles");
         EngineHost.RunFrames(1);
         Assert.Equal("Incomplete", Shown(1));
         Assert.Equal("Blocked", Shown(2));
-        Assert.Equal(new[] { 1, 0, 0, 0, 0, 0, 0, 0, 0 }, SaveSystem.LoadLevelProgress().levels);
+        Assert.Equal(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "levels.json")), File.ReadAllText(SavePath));
+        EngineHost.Click(o["Button - Level 2"]);
+        EngineHost.RunFrames(1);
+        Assert.Equal("MenuNiveles", Active);
     }
 
     [Fact]

@@ -110,7 +110,13 @@ namespace UnityEngine
         private static JsonSerializerOptions Options(bool pretty) => new JsonSerializerOptions { IncludeFields = true, WriteIndented = pretty };
 
         public static string ToJson(object obj, bool prettyPrint) => JsonSerializer.Serialize(obj, obj.GetType(), Options(prettyPrint));
-        public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, Options(false));
+        // The engine gives the default for no text and an ArgumentException for text that is not valid JSON.
+        public static T FromJson<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json)) return default;
+            try { return JsonSerializer.Deserialize<T>(json, Options(false)); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+        }
     }
 
     public enum CursorLockMode { None, Locked, Confined }
