@@ -260,14 +260,16 @@ public class AudioManager : MonoBehaviour
 
     /// <summary>
     /// Reproduce un clip de música con crossfade desde la fuente activa hacia la otra.
-    /// Si el clip ya se está reproduciendo, no hace nada.
+    /// Si el clip ya se está reproduciendo (o entrando en un crossfade), no hace nada.
     /// </summary>
     public void PlayMusic(AudioClip clip)
     {
         AudioSource current = musicSource1IsActive ? musicSource1 : musicSource2;
+        // Mientras dura un crossfade, la música se dirige a la fuente entrante.
+        if (activeCrossfade != null) current = musicSource1IsActive ? musicSource2 : musicSource1;
 
-        // Only the active source is compared, so asking for the clip that is already playing is a
-        // no-op.
+        // Only the source the music is heading to is compared, so asking for the clip it already
+        // plays or fades in is a no-op.
         if (current.clip == clip && current.isPlaying)
         {
             return;

@@ -530,4 +530,38 @@ public class MenuTests
         Assert.Equal(0.8f, AudioManager.Instance.SFXVolume);
         Assert.Equal(-10.46f, MixerDb("MusicVol"), 2);
     }
+
+    [Fact]
+    public void Music_AStateChangeBackDuringACrossfadeEndsOnTheRequestedClip()
+    {
+        EngineHost.Reset();
+        EngineHost.RegisterScene("MenuPrincipal", () =>
+        {
+            new GameObject("GameManager").AddComponent<GameManager>();
+            Audio();
+        });
+        Scenes("MenuNiveles", "Nivel1");
+        EngineHost.LoadScene("MenuPrincipal");
+        AudioSource music1 = AudioManager.Instance.transform.Find("Music1").GetComponent<AudioSource>();
+        AudioSource music2 = AudioManager.Instance.transform.Find("Music2").GetComponent<AudioSource>();
+
+        // The level select asks for the menu music while it still fades in: the fade goes on.
+        EngineHost.RunSeconds(0.5f);
+        float fadingIn = music2.volume;
+        SceneManager.LoadScene("MenuNiveles");
+        EngineHost.RunFrames(2);
+        Assert.True(music2.volume > fadingIn);
+
+        // A level, the level select, and a level again before the menu music is in.
+        SceneManager.LoadScene("Nivel1");
+        EngineHost.RunSeconds(2f);
+        SceneManager.LoadScene("MenuNiveles");
+        EngineHost.RunSeconds(0.5f);
+        SceneManager.LoadScene("Nivel1");
+        EngineHost.RunSeconds(2f);
+        AudioSource playing = music1.isPlaying ? music1 : music2, other = playing == music1 ? music2 : music1;
+        Assert.Same(gameMusic, playing.clip);
+        Assert.Equal(1f, playing.volume);
+        Assert.False(other.isPlaying);
+    }
 }
