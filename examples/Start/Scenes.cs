@@ -15,7 +15,7 @@ public static class Scenes
         EngineHost.RegisterScene("MenuPrincipal", MenuPrincipal);
         EngineHost.RegisterScene("MenuNiveles", MenuNiveles);
         EngineHost.RegisterScene("Loading", Loading);
-        for (int n = 1; n <= 3; n++) EngineHost.RegisterScene("Nivel" + n, Level);
+        for (int n = 1; n <= 9; n++) EngineHost.RegisterScene("Nivel" + n, Level);
     }
 
     // ---------------- MenuPrincipal ----------------
@@ -145,7 +145,7 @@ public static class Scenes
         screen.fadeImage.color = Color.black;
     }
 
-    // ---------------- Nivel1..3 ----------------
+    // ---------------- Nivel1..9 ----------------
     // Layout along +X (z = 0), ground top at y = 0:
     //   Ship start (0, 5)   Fuel Can (4, 7)   Star 1 (8, 3.5)   Star 2 (14, 7)   Repair Kit (18, 6)
     //   Landing Pad (20, 0) with its trigger over x 17..23, y 0..2   Space Mine (26, 2)   Star 3 (28, 5)
