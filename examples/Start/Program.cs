@@ -21,7 +21,7 @@ public static class Program
     {
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         // The save and the settings stay in one folder from run to run, as the game's data folder does.
-        EngineHost.Reset(dataPath: System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SpaceGame"));
+        EngineHost.Reset(dataPath: System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SpaceGame"));
         Scenes.Register();
         EngineHost.LoadScene("MenuPrincipal");
         Console.WriteLine(Status("start"));
