@@ -3,6 +3,8 @@
 // input, one command a line:
 //   hold KEY | release KEY | tap KEY       keys: w a s d e space escape uparrow downarrow
 //   hover NAME | click NAME                an active object found by name
+//   slide NAME VALUE                       set an active Slider's value as dragging does (listeners run)
+//   show NAME                              one line for an object, active or not: shown/hidden, its text or value
 //   wait FRAMES                            run that many frames (60 = one second)
 // Blank lines and lines starting with # are skipped. After each command one line shows the scene,
 // the game state, the time scale and, where there is a ship (tag Player), its position, health,
@@ -10,8 +12,10 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -59,6 +63,25 @@ public static class Program
                     EngineHost.PointerEnter(target);
                     hovered = target;
                 }
+                break;
+            case "slide":
+                // The name may hold spaces ("Slider - master"): the value is the last word.
+                int cut = arg.LastIndexOf(' ');
+                string name = cut > 0 ? arg.Substring(0, cut) : arg;
+                var slider = UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsInactive.Exclude).FirstOrDefault(s => s.name == name);
+                if (slider == null) Console.WriteLine($"no active slider named '{name}'");
+                else slider.value = float.TryParse(arg.Substring(cut + 1), out float v) ? v : slider.value;
+                break;
+            case "show":
+                // Searched through the hierarchies, so objects with no component but their transform (panels) are found too.
+                var shown = UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Include)
+                    .SelectMany(c => c.transform.root.GetComponentsInChildren<Transform>(true))
+                    .Select(t => t.gameObject).FirstOrDefault(g => g.name == arg);
+                if (shown == null) { Console.WriteLine($"no object named '{arg}'"); break; }
+                var text = shown.GetComponent<TMP_Text>();
+                var bar = shown.GetComponent<Slider>();
+                Console.WriteLine($"{arg}: {(shown.activeInHierarchy ? "shown" : "hidden")}"
+                    + (text != null ? $" \"{text.text}\"" : bar != null ? $" value {bar.value:0.##}" : ""));
                 break;
             default: Console.WriteLine("unknown command: " + parts[0]); break;
         }
