@@ -141,6 +141,7 @@ public class MenuTests
             UI("Manager").AddComponent<ScreenManager>();
             Boton("Btn_Resume", pause);
             var toLevels = UI("Btn_Levels", pause);
+            toLevels.AddComponent<Button>();   // before the scripts, as on a UI button: its click hides the panel first
             var feedback = toLevels.AddComponent<UIButtonFeedback>();
             EngineHost.Set(feedback, "label", UI("Btn_Levels/Text", toLevels).AddComponent<TextMeshProUGUI>());
             EngineHost.Set(feedback, "normalMaterial", normal);

@@ -44,12 +44,15 @@ namespace UnityEngine.EventSystems
             Execute<ISelectHandler>(selection, h => h.OnSelect(data));
         }
 
-        // Calls every enabled component on the object that implements T, in component order.
+        // Gathers the enabled components on the object that implement T, then calls them all in
+        // component order, so a handler that hides the object does not stop the others.
         internal static void Execute<T>(GameObject target, Action<T> call)
         {
             if (target == null) return;
-            foreach (Component c in target.components.ToArray())
-                if (c != null && c is T handler && (!(c is Behaviour b) || b.isActiveAndEnabled)) call(handler);
+            var handlers = new List<T>();
+            foreach (Component c in target.components)
+                if (c != null && c is T handler && (!(c is Behaviour b) || b.isActiveAndEnabled)) handlers.Add(handler);
+            handlers.ForEach(call);
         }
     }
 }
