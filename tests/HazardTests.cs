@@ -63,7 +63,8 @@ public class HazardTests
         EngineHost.Build(() =>
         {
             Box("Ground", new Vector3(0f, -0.5f, 0f), new Vector3(200f, 1f, 200f));
-            ship = Ship(new Vector3(20f, 1f, 0f), Vector3.one);
+            ship = Ship(new Vector3(-40f, 1f, 20f), Vector3.one);
+            ship.gameObject.AddComponent<ShipController>();
             var turret = new GameObject("Turret");
             stand = Child("Stand", turret.transform, new Vector3(0f, 1f, 0f));
             var arm = Child("Arm", stand, new Vector3(0f, 1f, 0f));
@@ -75,7 +76,8 @@ public class HazardTests
             EngineHost.Set(launcher, "missilePrefab", missile.GetComponent<BallisticMissile>());
             EngineHost.Set(launcher, "shotsPerBurst", 2);
         });
-        ship.GetComponent<Rigidbody>().linearVelocity = new Vector3(0f, 0f, 2f);
+        // It flies as in a level: D held, 60 frames a second.
+        EngineHost.Press("d");
 
         Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsByType<BallisticMissile>(FindObjectsInactive.Exclude).Length > 0, 3f));
         // On aim: the stand faces the intercept point, which lies ahead of the moving ship.
@@ -83,19 +85,21 @@ public class HazardTests
         Vector3 aim = launcher.Solution.aimPoint;
         Vector3 toAim = aim - launcher.GetLaunchOrigin();
         Assert.True(Angle(new Vector3(toAim.x, 0f, toAim.z), stand.forward) < 3f);
-        Assert.True(aim.z > ship.transform.position.z + 3f);
+        Assert.True(aim.x > ship.transform.position.x + 3f);
         Assert.True(EffectPlaying("MissileMuzzleFX"));
         Assert.Equal(100f, ship.CurrentHealth);
 
         // The missile climbs its parabola and comes down on the moving ship: a direct hit costs the full 30.
         var first = UnityEngine.Object.FindObjectsByType<BallisticMissile>(FindObjectsInactive.Exclude)[0];
         EngineHost.RunSeconds(0.5f);
+        var burst = UnityEngine.Object.FindObjectsByType<BallisticMissile>(FindObjectsInactive.Exclude);
+        Assert.Equal(2, burst.Length);
         Assert.True(first.transform.position.y > 5f);
-        Assert.True(RunUntil(() => ship.CurrentHealth < 100f, 4f));
+        Assert.True(RunUntil(() => ship.CurrentHealth < 100f, 5f));
         Assert.Equal(70f, ship.CurrentHealth, 2);
         Assert.True(EffectPlaying("MissileExplosionFX"));
         EngineHost.RunSeconds(1f);
-        Assert.Empty(UnityEngine.Object.FindObjectsByType<BallisticMissile>(FindObjectsInactive.Exclude));
+        Assert.All(burst, m => Assert.True(m == null));
         NoErrors();
     }
 

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Rigidbody (velocity, pose, forces, flags the physics step reads),
-// Rigidbody2D (velocity only) and the force and interpolation enums.
+// Stand-in for the Unity engine: Rigidbody (velocity, pose, forces, flags the physics step reads, the
+// pose shown between steps when interpolated), Rigidbody2D (velocity only) and the force and
+// interpolation enums.
 using System;
 
 namespace UnityEngine
@@ -35,6 +36,28 @@ namespace UnityEngine
                 case ForceMode.Acceleration: return v * Time.fixedDeltaTime;
                 default: return v;
             }
+        }
+
+        // Interpolation: the pose after the step before the last, and the blended pose the frame shows.
+        [NonSerialized] private (Vector3 pos, Quaternion rot) before, pose;
+        [NonSerialized] private (Vector3 pos, Quaternion rot)? shown;
+
+        // Before a frame's physics steps the body takes back its own pose, or keeps one a script gave its transform.
+        internal void Unblend()
+        {
+            if (shown.HasValue && shown.Value.pos.Equals(transform.position) && shown.Value.rot.Equals(transform.rotation))
+                (transform.position, transform.rotation) = pose;
+            else StepBegins();
+        }
+
+        internal void StepBegins() => before = (transform.position, transform.rotation);
+
+        // After the frame's steps it shows the pose blended between its last two steps.
+        internal void Blend(float t)
+        {
+            pose = (transform.position, transform.rotation);
+            (transform.position, transform.rotation) = (Vector3.Lerp(before.pos, pose.pos, t), Quaternion.Slerp(before.rot, pose.rot, t));
+            shown = (transform.position, transform.rotation);
         }
 
         // One physics step of free motion: gravity, damping, then velocity moves the transform.
