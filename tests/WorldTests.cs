@@ -9,8 +9,8 @@ public class WorldTests
     private const int WallLayer = 8;
     private const int CarLayer = 9;
 
-    // A traffic car as the scene has it: body collider on the car layer, a body that does not fall,
-    // one wheel per side, the AI parts wired together and an engine sound.
+    // A traffic car as the scene has it: body collider on the car layer, a car's mass in a body that
+    // does not fall, a wheel on each side, the AI parts wired together and an engine sound.
     private static GameObject Car(string name, Vector3 pos, float yaw, params Vector3[] waypoints)
     {
         var go = new GameObject(name);
@@ -18,10 +18,12 @@ public class WorldTests
         go.transform.position = pos;
         go.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
         go.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
-        go.AddComponent<Rigidbody>().useGravity = false;
+        var body = go.AddComponent<Rigidbody>();
+        body.useGravity = false;
+        body.mass = 1000f;
         var move = go.AddComponent<VehicleMovement>();
-        move.leftWheels = new[] { Wheel(go, "WheelL") };
-        move.rightWheels = new[] { Wheel(go, "WheelR") };
+        move.leftWheels = new[] { Wheel(go, "WheelL", -1f) };
+        move.rightWheels = new[] { Wheel(go, "WheelR", 1f) };
         var path = go.AddComponent<VehiclePathFollowing>();
         foreach (var w in waypoints) path.waypoints.Add(Point("WP", w));
         var whiskers = go.AddComponent<VehicleWhiskerAvoidance>();
@@ -36,10 +38,11 @@ public class WorldTests
         return go;
     }
 
-    private static WheelCollider Wheel(GameObject car, string name)
+    private static WheelCollider Wheel(GameObject car, string name, float side)
     {
         var w = new GameObject(name);
         w.transform.SetParent(car.transform, false);
+        w.transform.localPosition = new Vector3(side, 0f, 0f);
         return w.AddComponent<WheelCollider>();
     }
 
@@ -65,48 +68,73 @@ public class WorldTests
     // Skid steering: +1 when the left side pushes harder (turning right), -1 turning left.
     private static int SteerSide(GameObject car) => System.Math.Sign(LeftWheel(car).motorTorque - RightWheel(car).motorTorque);
 
+    private static float FlatDistance(Vector3 p, Vector3 q) => new Vector3(p.x - q.x, 0f, p.z - q.z).magnitude;
+
+    // Runs frames until the car's wheels brake, as they do once it reaches a waypoint.
+    private static void DriveUntilBraking(WheelCollider wheel)
+    {
+        for (int i = 0; i < 60 * 8 && wheel.brakeTorque == 0f; i++) EngineHost.RunFrames(1);
+    }
+
     [Fact]
-    public void J23_CarSteersToWaypointPausesThereThenHeadsOnEnginePitchFollowsSpeed()
+    public void J23_CarDrivesToWaypointPausesThereThenDrivesOnEnginePitchFollowsSpeed()
     {
         EngineHost.Reset();
-        var a = new Vector3(8f, 0f, 8f);
-        var b = new Vector3(-8f, 0f, 16f);
+        var a = new Vector3(10f, 0f, 14f);
+        var b = new Vector3(-6f, 0f, 24f);
         GameObject car = null;
-        EngineHost.Build(() =>
-        {
-            car = Car("Car", Vector3.zero, 0f, a, b);
-            car.GetComponent<VehiclePathFollowing>().waitTimeAtWaypoint = 1f;
-        });
+        EngineHost.Build(() => car = Car("Car", Vector3.zero, 0f, a, b));
         var rb = car.GetComponent<Rigidbody>();
         var engine = car.GetComponent<AudioSource>();
         WheelCollider left = LeftWheel(car), right = RightWheel(car);
 
-        EngineHost.RunFrames(30);
+        EngineHost.RunFrames(10);
         // A is ahead on the right: the left side drives forward, the right side back.
         Assert.True(left.motorTorque > 0f && right.motorTorque < 0f, $"{left.motorTorque} / {right.motorTorque}");
         Assert.Equal(0f, left.brakeTorque);
-        float idlePitch = engine.pitch;
-        Assert.InRange(idlePitch, 0.7f, 0.9f);
 
-        // The stand-in's wheels keep torque only: roll the car toward A as its wheels would.
-        for (int i = 0; i < 120 && left.brakeTorque == 0f; i++)
-        {
-            rb.linearVelocity = (a - car.transform.position).normalized * 10f;
-            EngineHost.RunFrames(1);
-        }
-        Assert.True(Vector3.Distance(car.transform.position, a) <= 3.5f, car.transform.position.ToString());
-        Assert.True(engine.pitch > idlePitch + 0.2f, $"pitch {engine.pitch} vs idle {idlePitch}");
+        // The wheels take it to A, 17 m off, where it brakes.
+        DriveUntilBraking(left);
+        Assert.True(FlatDistance(car.transform.position, a) <= 3.5f, $"{car.transform.position.x}, {car.transform.position.z}");
+        float drivingPitch = engine.pitch;
 
-        // Paused at A: motors off, brakes on, the car slows down.
-        EngineHost.RunSeconds(0.7f);
-        Assert.Equal(0f, left.motorTorque);
-        Assert.Equal(0f, right.motorTorque);
-        Assert.True(left.brakeTorque > 0f && right.brakeTorque > 0f);
-        Assert.True(rb.linearVelocity.magnitude < 2f, rb.linearVelocity.ToString());
+        // It waits there its waitTimeAtWaypoint (2 s): motors off, brakes on, standing still, the engine idling.
+        EngineHost.RunSeconds(1.5f);
+        Assert.True(left.motorTorque == 0f && right.motorTorque == 0f && left.brakeTorque > 0f && right.brakeTorque > 0f);
+        Assert.True(rb.linearVelocity.magnitude < 0.05f, rb.linearVelocity.magnitude.ToString());
+        Assert.True(engine.pitch < drivingPitch - 0.2f, $"pitch {engine.pitch} vs driving {drivingPitch}");
+        Vector3 stop = car.transform.position;
+        EngineHost.RunSeconds(0.4f);
+        Assert.True(left.brakeTorque > 0f);
+        Assert.Equal(stop, car.transform.position);
 
-        // The pause ends and the car heads for B, now on its left.
-        EngineHost.RunSeconds(0.6f);
+        // Then it drives on to B, 19 m off on its left.
+        EngineHost.RunSeconds(0.2f);
         Assert.True(right.motorTorque > 0f && left.motorTorque < 0f, $"{left.motorTorque} / {right.motorTorque}");
+        DriveUntilBraking(left);
+        Assert.True(FlatDistance(car.transform.position, b) <= 3.5f, $"{car.transform.position.x}, {car.transform.position.z}");
+    }
+
+    [Fact]
+    public void J23_CarDrivesRoundAWallAheadNotIntoIt()
+    {
+        EngineHost.Reset();
+        var end = new Vector3(0f, 0f, 40f);
+        GameObject car = null, wall = null;
+        EngineHost.Build(() =>
+        {
+            car = Car("Car", Vector3.zero, 0f, end);
+            wall = Wall(new Vector3(0f, 0f, 10f), new Vector3(4f, 2f, 2f));
+        });
+        var body = car.GetComponent<BoxCollider>();
+        WheelCollider left = LeftWheel(car);
+        // Past its first frames (a light brake until the inputs come in), it drives until it brakes at the end.
+        for (int i = 0; i < 60 * 10 && (i < 10 || left.brakeTorque == 0f); i++)
+        {
+            EngineHost.RunFrames(1);
+            Assert.False(body.bounds.Intersects(wall.GetComponent<BoxCollider>().bounds), $"drove into the wall at {car.transform.position.x}, {car.transform.position.z}");
+        }
+        Assert.True(FlatDistance(car.transform.position, end) <= 3.5f, $"{car.transform.position.x}, {car.transform.position.z}");
     }
 
     [Theory]

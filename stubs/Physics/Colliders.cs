@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: colliders (Box, Sphere, Mesh as its mesh's box, Wheel keeping
-// torques only) as world-space axis-aligned boxes and spheres taken from the transform.
+// Stand-in for the Unity engine: colliders (Box, Sphere, Mesh as its mesh's box, Wheel with its
+// torques and radius, read by its body's physics step) as world-space axis-aligned boxes and spheres
+// taken from the transform.
 using System;
 
 namespace UnityEngine
@@ -113,6 +114,7 @@ namespace UnityEngine
     {
         public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
+        public float radius { get; set; } = 0.5f;
 
         internal override bool HasShape => false;
     }
