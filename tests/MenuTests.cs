@@ -397,6 +397,7 @@ public class MenuTests
     }
 
     private string SavePath => Path.Combine(EngineHost.DataPath, "levels.json");
+    private static string Template => File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "levels.json"));
 
     [Fact]
     public void J6_LevelSelectShowsSavedProgressAndOpenLevelsLoadThroughLoading()
@@ -408,7 +409,7 @@ public class MenuTests
         // First run: the template is copied and only level 1 is open.
         EngineHost.LoadScene("MenuNiveles");
         EngineHost.RunFrames(1);
-        Assert.Equal(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "levels.json")), File.ReadAllText(SavePath));
+        Assert.Equal(Template, File.ReadAllText(SavePath));
         Assert.Equal("Incomplete", Shown(1));
         Assert.Equal("Blocked", Shown(2));
 
@@ -462,7 +463,7 @@ public class MenuTests
         EngineHost.RunFrames(1);
         Assert.Equal("Incomplete", Shown(1));
         Assert.Equal("Blocked", Shown(2));
-        Assert.Equal(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "levels.json")), File.ReadAllText(SavePath));
+        Assert.Equal(Template, File.ReadAllText(SavePath));
         EngineHost.Click(o["Button - Level 2"]);
         EngineHost.RunFrames(1);
         Assert.Equal("MenuNiveles", Active);

@@ -73,9 +73,7 @@ public static class Program
                 else slider.value = float.TryParse(arg.Substring(cut + 1), out float v) ? v : slider.value;
                 break;
             case "show":
-                // Searched through the hierarchies, so objects with no component but their transform (panels) are found too.
-                var shown = UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Include)
-                    .SelectMany(c => c.transform.root.GetComponentsInChildren<Transform>(true))
+                var shown = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include)
                     .Select(t => t.gameObject).FirstOrDefault(g => g.name == arg);
                 if (shown == null) { Console.WriteLine($"no object named '{arg}'"); break; }
                 var text = shown.GetComponent<TMP_Text>();

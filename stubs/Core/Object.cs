@@ -53,7 +53,9 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude).FirstOrDefault();
         public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => Engine.Components.OfType<T>().Where(c => Engine.Findable(c as Component, findObjectsInactive == FindObjectsInactive.Include)).ToArray();
+            // Every object's transform is found too, as in the engine.
+            => Engine.Components.Union(Engine.GameObjects.Select(g => g.transform)).OfType<T>()
+                .Where(c => Engine.Findable(c as Component, findObjectsInactive == FindObjectsInactive.Include)).ToArray();
 
         // ---------------- Instantiate ----------------
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null, null);
