@@ -10,12 +10,15 @@ using UnityEngine.UI;
 
 public static class Scenes
 {
+    // The last level in the build: Nivel1 to Nivel9 are registered, and VictoryUI shows Next up to Nivel8.
+    private const int LastLevel = 9;
+
     public static void Register()
     {
         EngineHost.RegisterScene("MenuPrincipal", MenuPrincipal);
         EngineHost.RegisterScene("MenuNiveles", MenuNiveles);
         EngineHost.RegisterScene("Loading", Loading);
-        for (int n = 1; n <= 9; n++) EngineHost.RegisterScene("Nivel" + n, Level);
+        for (int n = 1; n <= LastLevel; n++) EngineHost.RegisterScene("Nivel" + n, Level);
     }
 
     // ---------------- MenuPrincipal ----------------
@@ -301,6 +304,7 @@ public static class Scenes
         EngineHost.Set(win, "starTemplate", star.transform);
         EngineHost.Set(win, "starClip", Clip("star-pop"));
         EngineHost.Set(win, "victoryClip", Clip("victory"));
+        EngineHost.Set(win, "lastLevel", LastLevel);
         EngineHost.Set(win, "btnNext", UIButton("Victory - Next", window.transform));
         EngineHost.Set(win, "btnRetry", UIButton("Victory - Retry", window.transform));
         EngineHost.Set(win, "btnLevelSelect", UIButton("Victory - Levels", window.transform));
