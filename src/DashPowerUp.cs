@@ -209,8 +209,8 @@ public class DashPowerUp : MonoBehaviour
             // Abortar impulso si el jugador ha muerto durante el dash
             if (playerHealth != null && playerHealth.IsDead) break;
 
-            // Actualizar vaciado de la barra de UI de forma lineal
-            if (currentSlider != null)
+            // Actualizar vaciado de la barra de UI de forma lineal (salvo si una recarga ya la rellenó)
+            if (currentSlider != null && sliderIndex >= currentCharges)
             {
                 // Example: a timer of 0.75 out of 1.5 gives t=0.5 and a half-full bar.
                 float tNormalized = timer / dashDuration;
@@ -227,7 +227,7 @@ public class DashPowerUp : MonoBehaviour
         }
 
         // Apurar valor final por si acaso se apagó antes por la muerte
-        if (currentSlider != null)
+        if (currentSlider != null && sliderIndex >= currentCharges)
         {
             // Forces the empty state even if the loop broke early, then hides the fill so the
             // spent slot reads as empty.

@@ -515,6 +515,7 @@ public class DroneBoid : MonoBehaviour
                 ).normalized;
 
                 separation += randomJitter * (maxSteerForce * 3f);
+                cohesion += other.transform.position;
                 neighborCount++;
             }
             else if (dist < neighborRadius)

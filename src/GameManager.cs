@@ -67,7 +67,8 @@ public class GameManager : MonoBehaviour
 
     private void OnEnable()
     {
-        SceneManager.sceneLoaded += OnSceneLoaded;
+        // Solo el manager persistente atiende las cargas; una copia ya va a destruirse.
+        if (Instance == this) SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
     private void OnDisable()

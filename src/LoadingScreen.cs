@@ -37,7 +37,7 @@ public class LoadingScreen : MonoBehaviour
             float progress = Mathf.Clamp01(operation.progress / 0.9f);
             progressBar.value = progress;
 
-            if (operation.progress >= 0.9f)
+            if (operation.progress >= 0.9f && !operation.allowSceneActivation)
             {
                 progressBar.value = 1f;
                 yield return StartCoroutine(Fade(0f, 1f));

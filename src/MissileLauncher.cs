@@ -267,9 +267,9 @@ public class MissileLauncher : MonoBehaviour
 
     private IEnumerator FireBurst()
     {
-        // A burst needs at least one fire point, so with none assigned the launcher aims but never
-        // fires.
-        if (firePoints == null || firePoints.Length == 0) yield break;
+        // With no fire points assigned, the launcher itself is the fire point, as GetLaunchOrigin
+        // assumes.
+        Transform[] points = (firePoints == null || firePoints.Length == 0) ? new[] { rocketLauncher } : firePoints;
 
         for (int i = 0; i < shotsPerBurst; i++)
         {
@@ -289,7 +289,7 @@ public class MissileLauncher : MonoBehaviour
             if (!CanFire || !HasSolution || !IsAligned) yield break;
 
             // The fire points are used in rotation: 4 shots over 2 points fire from 0, 1, 0, 1.
-            FireMissile(firePoints[i % firePoints.Length]);
+            FireMissile(points[i % points.Length]);
 
             // There is no wait after the last shot, so the cooldown starts right away.
             if (i < shotsPerBurst - 1)

@@ -170,6 +170,8 @@ public class PlayerHUD : MonoBehaviour
         {
             foreach (var icon in warningIconsA)
             {
+                if (icon == null) continue;
+
                 Material baseMat = warningMaterialA != null ? warningMaterialA : icon.material;
                 if (baseMat != null)
                 {

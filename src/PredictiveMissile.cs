@@ -21,6 +21,7 @@ public class PredictiveMissile : MonoBehaviour
     private Rigidbody rb;
     private float speed;
     private bool isInitialized = false;
+    private bool hasExploded = false;
 
     private void Awake()
     {
@@ -90,6 +91,10 @@ public class PredictiveMissile : MonoBehaviour
 
     private void HandleCollision(GameObject hitObject, Vector3 point)
     {
+        // Destroy llega al final del frame: un segundo contacto en el mismo paso no debe explotar otra vez.
+        if (hasExploded) return;
+        hasExploded = true;
+
         PlayerHealth health = hitObject.GetComponentInParent<PlayerHealth>();
         if (health != null)
         {

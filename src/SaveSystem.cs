@@ -25,6 +25,8 @@ public static class SaveSystem
     public static LevelProgressData LoadLevelProgress()
     {
         EnsureSaveFileExists();
+        // Sin plantilla que copiar no hay archivo: null cuenta como progreso no cargado.
+        if (!File.Exists(SavePath)) return null;
 
         string json = File.ReadAllText(SavePath);
         LevelProgressData data;
@@ -43,6 +45,8 @@ public static class SaveSystem
         {
             Debug.LogError("[SaveSystem] El archivo de progreso está corrupto. Restableciendo desde plantilla.");
             RestoreFromTemplate();
+            // Without a template the damaged save stays, and null tells the callers nothing loaded.
+            if (!File.Exists(TemplatePath)) return null;
             // Re-reads the freshly copied template; by this point the damaged save has already
             // been overwritten.
             data = JsonUtility.FromJson<LevelProgressData>(File.ReadAllText(SavePath));

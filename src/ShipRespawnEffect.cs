@@ -44,6 +44,8 @@ public class ShipRespawnEffect : MonoBehaviour
         // A second call restarts the effect from 0 instead of running two loops on the same
         // renderer.
         StopAllCoroutines();
+        // La copia de una animación cortada se destruye aquí, ya que su rutina no llega al final.
+        if (instanceRespawnMaterial != null) Destroy(instanceRespawnMaterial);
         StartCoroutine(AnimateRespawnRoutine());
     }
 

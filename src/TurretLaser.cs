@@ -80,8 +80,9 @@ public class TurretLaser : MonoBehaviour
 
     private void OnDisable()
     {
-        // Clearing the handle and flags lets Update start a fresh attack after re-enabling, once
-        // the rescheduled nextFireTime has passed.
+        // Stopping the attack and clearing the handle and flags lets Update start a fresh attack
+        // after re-enabling, once the rescheduled nextFireTime has passed.
+        if (attackRoutine != null) StopCoroutine(attackRoutine);
         attackRoutine = null;
         isFiring = false;
         DisableLasers();

@@ -72,7 +72,7 @@ public class VehicleFlockingSeparation : MonoBehaviour
                     // units apart with the defaults gives max(0.15, 4 / 8) = 0.5.
                     if (gameObject.GetEntityId() < col.gameObject.GetEntityId())
                     {
-                        result.speedFactor = Mathf.Max(minYieldSpeedFactor, Mathf.Clamp01(distanceToOther / detectionRadius));
+                        result.speedFactor = Mathf.Min(result.speedFactor, Mathf.Max(minYieldSpeedFactor, Mathf.Clamp01(distanceToOther / detectionRadius)));
                         result.isYielding = true;
                     }
                 }

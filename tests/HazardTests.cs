@@ -52,8 +52,11 @@ public class HazardTests
 
     private static void NoErrors() => Assert.DoesNotContain(EngineHost.Logs, l => l.StartsWith("Error"));
 
-    [Fact]
-    public void J19_TurretLeadsTheMovingShipFiresMissilesThatHurtIt()
+    // Without fire points the launcher itself fires.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void J19_TurretLeadsTheMovingShipFiresMissilesThatHurtIt(bool firePoints)
     {
         EngineHost.Reset();
         var missile = EngineHost.Prefab("Missile", go => go.AddComponent<BallisticMissile>());
@@ -71,7 +74,7 @@ public class HazardTests
             launcher = turret.AddComponent<MissileLauncher>();
             EngineHost.Set(launcher, "standArm", stand);
             EngineHost.Set(launcher, "rocketLauncher", arm);
-            EngineHost.Set(launcher, "firePoints", new[] { Child("FP0", arm, new Vector3(-0.5f, 0f, 0.5f)), Child("FP1", arm, new Vector3(0.5f, 0f, 0.5f)) });
+            if (firePoints) EngineHost.Set(launcher, "firePoints", new[] { Child("FP0", arm, new Vector3(-0.5f, 0f, 0.5f)), Child("FP1", arm, new Vector3(0.5f, 0f, 0.5f)) });
             EngineHost.Set(launcher, "target", ship.transform);
             EngineHost.Set(launcher, "missilePrefab", missile.GetComponent<BallisticMissile>());
             EngineHost.Set(launcher, "shotsPerBurst", 2);
@@ -109,11 +112,17 @@ public class HazardTests
         EngineHost.Reset();
         var prefab = EngineHost.Prefab("Homing", go =>
         {
-            go.AddComponent<PredictiveMissile>();
+            var boom = EngineHost.Prefab("Boom", _ => { });
+            EngineHost.Set(go.AddComponent<PredictiveMissile>(), "explosionEffectPrefab", boom);
             go.AddComponent<SphereCollider>().radius = 0.25f;
         });
         PlayerHealth ship = null;
-        EngineHost.Build(() => ship = Ship(new Vector3(15f, 0f, 0f), Vector3.one));
+        EngineHost.Build(() =>
+        {
+            // A ship of two colliders: the missile touches both in one step and still explodes once.
+            ship = Ship(new Vector3(15f, 0f, 0f), Vector3.one);
+            Box("Wing", ship.transform.position, new Vector3(1f, 1f, 1.2f), ship.transform);
+        });
         var shipRb = ship.GetComponent<Rigidbody>();
         shipRb.linearVelocity = new Vector3(0f, 0f, 3f);
 
@@ -129,6 +138,7 @@ public class HazardTests
 
         Assert.True(RunUntil(() => missile == null, 1f));
         Assert.Equal(75f, ship.CurrentHealth, 3);
+        Assert.Single(UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Exclude), t => t.name == "Boom(Clone)");
         NoErrors();
     }
 

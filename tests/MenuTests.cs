@@ -469,6 +469,27 @@ public class MenuTests
         Assert.Equal("MenuNiveles", Active);
     }
 
+    [Theory]
+    [InlineData(null)]
+    [InlineData("{\"levels\": [2, 1,")]
+    public void LevelSave_WithoutATemplateLoadsNothingAndThrowsNothing(string save)
+    {
+        EngineHost.Reset();
+        LevelSelectScene();
+        if (save != null) File.WriteAllText(SavePath, save);
+        string template = Path.Combine(Application.streamingAssetsPath, "levels.json");
+        File.Move(template, template + ".away");
+        try
+        {
+            EngineHost.LoadScene("MenuNiveles");
+            EngineHost.RunFrames(1);
+        }
+        finally { File.Move(template + ".away", template); }
+        Assert.Contains(EngineHost.Logs, l => l.Contains("No se pudo cargar el progreso"));
+        Assert.DoesNotContain(EngineHost.Logs, l => l.Contains("Exception"));
+        Assert.Equal("MenuNiveles", Active);
+    }
+
     [Fact]
     public void J18_OneAudioManagerCrossfadesMusicByStateRoutesSourcesAndKeepsVolumes()
     {

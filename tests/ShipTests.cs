@@ -319,7 +319,7 @@ public class ShipTests
             a = new[] { Ui<Image>(warning, "A1"), Ui<Image>(warning, "A2"), Ui<Image>(warning, "A3") };
             b = new[] { Ui<Image>(warning, "B1"), Ui<Image>(warning, "B2") };
             Set(canvas.AddComponent<PlayerHUD>(), ("healthBar", healthBar), ("healthFill", healthFill), ("fuelBar", fuelBar),
-                ("fuelFill", fuelFill), ("lowFuelWarningContainer", warning), ("warningIconsA", a), ("warningMaterialA", iconMaterialA),
+                ("fuelFill", fuelFill), ("lowFuelWarningContainer", warning), ("warningIconsA", new[] { a[0], null, a[1], a[2] }), ("warningMaterialA", iconMaterialA),
                 ("warningIconsB", b), ("warningMaterialB", new Material(shader)), ("starsText", stars),
                 ("healthValueText", healthText), ("fuelValueText", fuelText));
         });

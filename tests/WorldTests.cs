@@ -171,13 +171,16 @@ public class WorldTests
     public void J23_HeadOnOnlyTheLowerIdCarYieldsAndAFollowerKeepsItsGap()
     {
         EngineHost.Reset();
-        GameObject first = null, second = null, behind = null, ahead = null;
+        GameObject first = null, second = null, behind = null, ahead = null, queue = null;
         EngineHost.Build(() =>
         {
             first = Car("First", Vector3.zero, 0f);
             second = Car("Second", new Vector3(0f, 0f, 5f), 180f);
             behind = Car("Behind", new Vector3(30f, 0f, 0f), 0f);
             ahead = Car("Ahead", new Vector3(30f, 0f, 4f), 0f);
+            queue = Car("Queue", new Vector3(60f, 0f, 0f), 0f);
+            Car("Leader", new Vector3(60f, 0f, 4f), 0f);
+            Car("Oncoming", new Vector3(60f, 0f, 7f), 180f);
         });
         VehicleInteractionResult Eval(GameObject c) => c.GetComponent<VehicleFlockingSeparation>().EvaluateVehicleInteractions();
 
@@ -197,6 +200,11 @@ public class WorldTests
         Assert.Equal(0.15f, rb.speedFactor, 3);
         Assert.Equal(1f, ra.speedFactor);
         Assert.Equal(Vector3.zero, ra.evasionForce);
+
+        // A farther oncoming car keeps the tighter limit set by the close car ahead.
+        var rq = Eval(queue);
+        Assert.True(rq.isHeadOn && rq.isYielding);
+        Assert.Equal(0.15f, rq.speedFactor, 3);
     }
 
     [Theory]
