@@ -110,9 +110,9 @@ public class HazardTests
     public void J20_HomingMissileSteersToTheInterceptAndHurtsTheShip()
     {
         EngineHost.Reset();
+        var boom = EngineHost.Prefab("Boom");
         var prefab = EngineHost.Prefab("Homing", go =>
         {
-            var boom = EngineHost.Prefab("Boom", _ => { });
             EngineHost.Set(go.AddComponent<PredictiveMissile>(), "explosionEffectPrefab", boom);
             go.AddComponent<SphereCollider>().radius = 0.25f;
         });

@@ -397,7 +397,8 @@ public class MenuTests
     }
 
     private string SavePath => Path.Combine(EngineHost.DataPath, "levels.json");
-    private static string Template => File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "levels.json"));
+    private static string TemplatePath => Path.Combine(Application.streamingAssetsPath, "levels.json");
+    private static string Template => File.ReadAllText(TemplatePath);
 
     [Fact]
     public void J6_LevelSelectShowsSavedProgressAndOpenLevelsLoadThroughLoading()
@@ -477,14 +478,13 @@ public class MenuTests
         EngineHost.Reset();
         LevelSelectScene();
         if (save != null) File.WriteAllText(SavePath, save);
-        string template = Path.Combine(Application.streamingAssetsPath, "levels.json");
-        File.Move(template, template + ".away");
+        File.Move(TemplatePath, TemplatePath + ".away");
         try
         {
             EngineHost.LoadScene("MenuNiveles");
             EngineHost.RunFrames(1);
         }
-        finally { File.Move(template + ".away", template); }
+        finally { File.Move(TemplatePath + ".away", TemplatePath); }
         Assert.Contains(EngineHost.Logs, l => l.Contains("No se pudo cargar el progreso"));
         Assert.DoesNotContain(EngineHost.Logs, l => l.Contains("Exception"));
         Assert.Equal("MenuNiveles", Active);
