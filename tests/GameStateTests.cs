@@ -5,7 +5,7 @@ using Xunit;
 public class GameStateTests
 {
     [Fact]
-    public void J1_SceneLoadsSetStateAndCursor_NavigationGoesThroughLoading()
+    public void SceneLoadsSetStateAndCursor_NavigationGoesThroughLoading()
     {
         EngineHost.Reset();
         EngineHost.RegisterScene("MenuPrincipal", () => new GameObject("[Core]").AddComponent<GameManager>());

@@ -56,7 +56,7 @@ public class HazardTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void J19_TurretLeadsTheMovingShipFiresMissilesThatHurtIt(bool firePoints)
+    public void TurretLeadsTheMovingShipFiresMissilesThatHurtIt(bool firePoints)
     {
         EngineHost.Reset();
         var missile = EngineHost.Prefab("Missile", go => go.AddComponent<BallisticMissile>());
@@ -107,7 +107,7 @@ public class HazardTests
     }
 
     [Fact]
-    public void J20_HomingMissileSteersToTheInterceptAndHurtsTheShip()
+    public void HomingMissileSteersToTheInterceptAndHurtsTheShip()
     {
         EngineHost.Reset();
         var boom = EngineHost.Prefab("Boom");
@@ -143,7 +143,7 @@ public class HazardTests
     }
 
     [Fact]
-    public void J21_TurretBeamsStopAtFirstHitAndBurn_Laser3DDrawsToHit_BoltDiesOnContact()
+    public void TurretBeamsStopAtFirstHitAndBurn_Laser3DDrawsToHit_BoltDiesOnContact()
     {
         EngineHost.Reset();
         TurretLaser turret = null;
@@ -213,7 +213,7 @@ public class HazardTests
     }
 
     [Fact]
-    public void J22_DroneWakesNearShipAndWakesNeighbours_DestroyDroneWrecksIt()
+    public void DroneWakesNearShipAndWakesNeighbours_DestroyDroneWrecksIt()
     {
         EngineHost.Reset();
         SwarmManager swarm = null;

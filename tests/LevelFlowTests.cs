@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Finishing a level, victory, game over and pause (J14-J17), run through small scenes named like the game's.
+// Finishing a level, victory, game over and pause, run through small scenes named like the game's.
 public class LevelFlowTests
 {
     private GameObject ship, hud, panel, pausePanel, pauseContent, options;
@@ -121,7 +121,7 @@ public class LevelFlowTests
     }
 
     [Fact]
-    public void J14_ThreeSecondsOnThePadSaveTheLevelAndOpenLevelSelect_LeavingEarlyResets()
+    public void ThreeSecondsOnThePadSaveTheLevelAndOpenLevelSelect_LeavingEarlyResets()
     {
         EngineHost.Reset();
         Level("Nivel2", () => { Ship(); Pad(); });
@@ -161,7 +161,7 @@ public class LevelFlowTests
     }
 
     [Fact]
-    public void J15_VictoryFreezesShipAndTime_ShowsLevelAndStars_NextLoadsViaLoading()
+    public void VictoryFreezesShipAndTime_ShowsLevelAndStars_NextLoadsViaLoading()
     {
         EngineHost.Reset();
         Level("Nivel2", () => { Ship(typeof(ShipScaler)); Pad(); Victory(); }, "Nivel3");
@@ -213,7 +213,7 @@ public class LevelFlowTests
     }
 
     [Fact]
-    public void J16_DeathShowsGameOverWithStarsAndFreeCursor_RetryReloadsViaLoading()
+    public void DeathShowsGameOverWithStarsAndFreeCursor_RetryReloadsViaLoading()
     {
         EngineHost.Reset();
         Level("Nivel1", () =>
@@ -246,7 +246,7 @@ public class LevelFlowTests
     }
 
     [Fact]
-    public void J17_EscapePausesAndResumes_ButtonsWork_ShipIgnoresShrinkWhilePaused()
+    public void EscapePausesAndResumes_ButtonsWork_ShipIgnoresShrinkWhilePaused()
     {
         EngineHost.Reset();
         Level("Nivel1", () => { Ship(typeof(ShipScaler)); Pause(); });
@@ -325,7 +325,7 @@ public class LevelFlowTests
     }
 
     [Fact]
-    public void J17_SimplePauseSlowsTimeAndBlurs_WheelStepsTimeScale()
+    public void SimplePauseSlowsTimeAndBlurs_WheelStepsTimeScale()
     {
         EngineHost.Reset();
         GameObject slowPanel = null;

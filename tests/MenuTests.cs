@@ -79,7 +79,7 @@ public class MenuTests
     private static IReadOnlyList<AudioClip> Shots(GameObject go) => go.GetComponent<AudioSource>().playedOneShots;
 
     [Fact]
-    public void J2_LoadingScreenFadesInFillsTheBarFadesOutAndOpensTheScene()
+    public void LoadingScreenFadesInFillsTheBarFadesOutAndOpensTheScene()
     {
         EngineHost.Reset();
         Slider bar = null;
@@ -119,7 +119,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J3_MainMenuButtonsHighlightOnHoverOpenPanelsLoadResumeAndQuit()
+    public void MainMenuButtonsHighlightOnHoverOpenPanelsLoadResumeAndQuit()
     {
         EngineHost.Reset();
         Scenes("Loading");
@@ -271,7 +271,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J4_OptionsShowSavedVolumesApplySlidersInDecibelsAndSaveOnClose()
+    public void OptionsShowSavedVolumesApplySlidersInDecibelsAndSaveOnClose()
     {
         EngineHost.Reset();
         OptionsScene();
@@ -313,7 +313,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J5_CreditsScrollByThemselvesPauseForKeysAndStickWrapAndCloseOnEscape()
+    public void CreditsScrollByThemselvesPauseForKeysAndStickWrapAndCloseOnEscape()
     {
         EngineHost.Reset();
         EngineHost.RegisterScene("MenuPrincipal", () =>
@@ -401,7 +401,7 @@ public class MenuTests
     private static string Template => File.ReadAllText(TemplatePath);
 
     [Fact]
-    public void J6_LevelSelectShowsSavedProgressAndOpenLevelsLoadThroughLoading()
+    public void LevelSelectShowsSavedProgressAndOpenLevelsLoadThroughLoading()
     {
         EngineHost.Reset();
         LevelSelectScene();
@@ -491,7 +491,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void J18_OneAudioManagerCrossfadesMusicByStateRoutesSourcesAndKeepsVolumes()
+    public void OneAudioManagerCrossfadesMusicByStateRoutesSourcesAndKeepsVolumes()
     {
         EngineHost.Reset();
         AudioSource ambient = null, engine = null, custom = null;

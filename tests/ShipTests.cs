@@ -1,4 +1,4 @@
-// Job tests J7-J13: the player's ship flying, burning fuel, taking hits, collecting stars, its HUD,
+// The player's ship flying, burning fuel, taking hits, collecting stars, its HUD,
 // the dash and the shrink, each started on the engine stand-in the way a level starts them.
 using System;
 using System.Collections.Generic;
@@ -108,7 +108,7 @@ public class ShipTests
     // ---------------- Jobs ----------------
 
     [Fact]
-    public void J7_WasdFliesSinksTiltsSwapsParticlesAndLoops_DeadShipStops_CameraLooksAheadInsideLimits()
+    public void WasdFliesSinksTiltsSwapsParticlesAndLoops_DeadShipStops_CameraLooksAheadInsideLimits()
     {
         EngineHost.Reset();
         GameObject ship = null;
@@ -164,7 +164,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void J8_ThrustBurnsFuel_EmptyTankDrainsHealthSlowsAndBeepsFaster_CanRefillsUnlessFull()
+    public void ThrustBurnsFuel_EmptyTankDrainsHealthSlowsAndBeepsFaster_CanRefillsUnlessFull()
     {
         EngineHost.Reset();
         GameObject ship = null, fullCan = null, can = null;
@@ -215,7 +215,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void J9_HitsCostHealthAndFlash_HardCrashCostsMore_RepairKitHealsUnlessFull_DeathExplodesAndEndsGame()
+    public void HitsCostHealthAndFlash_HardCrashCostsMore_RepairKitHealsUnlessFull_DeathExplodesAndEndsGame()
     {
         EngineHost.Reset();
         GameObject ship = null, fullKit = null, kit = null, explosion = null;
@@ -264,7 +264,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void J10_StarsAddToCountCappedAtLevelTotalAndPoints()
+    public void StarsAddToCountCappedAtLevelTotalAndPoints()
     {
         EngineHost.Reset();
         GameObject ship = null;
@@ -285,7 +285,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void J11_HudFollowsHealthFuelAndStars_LowFuelWarningBlinksAllIconsTogether_DeathHidesIt()
+    public void HudFollowsHealthFuelAndStars_LowFuelWarningBlinksAllIconsTogether_DeathHidesIt()
     {
         EngineHost.Reset();
         var shader = EngineHost.Shader("HUD", "_BaseColor", "_EmissionColor");
@@ -368,7 +368,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void J12_EDashesAlongXSpendingRightmostChargeAndPulsesButton_NoChargesNoDash_SlotDims()
+    public void EDashesAlongXSpendingRightmostChargeAndPulsesButton_NoChargesNoDash_SlotDims()
     {
         EngineHost.Reset();
         var shader = EngineHost.Shader("Neon", "_EmissionColor");
@@ -419,7 +419,7 @@ public class ShipTests
     }
 
     [Fact]
-    public void J13_SpaceShrinksOverStepsAndSlows_GrowRefusedInsideGateLiftedOutside_PowerUpScalesOnce()
+    public void SpaceShrinksOverStepsAndSlows_GrowRefusedInsideGateLiftedOutside_PowerUpScalesOnce()
     {
         EngineHost.Reset();
         AudioClip shrink = EngineHost.Clip("Shrink", 0.3f), grow = EngineHost.Clip("Grow", 0.3f), blocked = EngineHost.Clip("Blocked", 0.3f);

@@ -77,7 +77,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J23_CarDrivesToWaypointPausesThereThenDrivesOnEnginePitchFollowsSpeed()
+    public void CarDrivesToWaypointPausesThereThenDrivesOnEnginePitchFollowsSpeed()
     {
         EngineHost.Reset();
         var a = new Vector3(10f, 0f, 14f);
@@ -116,7 +116,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J23_CarDrivesRoundAWallAheadNotIntoIt()
+    public void CarDrivesRoundAWallAheadNotIntoIt()
     {
         EngineHost.Reset();
         var end = new Vector3(0f, 0f, 40f);
@@ -143,7 +143,7 @@ public class WorldTests
     [InlineData("wall dead ahead", 1)]
     [InlineData("car head-on", 1)]
     [InlineData("outside area to the east", -1)]
-    public void J23_CarSteersAroundWallsAndCarsAndBackIntoItsArea(string scene, int expectedSide)
+    public void CarSteersAroundWallsAndCarsAndBackIntoItsArea(string scene, int expectedSide)
     {
         EngineHost.Reset();
         GameObject car = null;
@@ -168,7 +168,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J23_HeadOnOnlyTheLowerIdCarYieldsAndAFollowerKeepsItsGap()
+    public void HeadOnOnlyTheLowerIdCarYieldsAndAFollowerKeepsItsGap()
     {
         EngineHost.Reset();
         GameObject first = null, second = null, behind = null, ahead = null, queue = null;
@@ -212,7 +212,7 @@ public class WorldTests
     [InlineData(WaypointSelectionMode.Sequential, false, "12222")]
     [InlineData(WaypointSelectionMode.PingPong, true, "12101")]
     [InlineData(WaypointSelectionMode.Random, true, null)]
-    public void J23_NextWaypointFollowsTheSelectionMode(WaypointSelectionMode mode, bool loop, string expected)
+    public void NextWaypointFollowsTheSelectionMode(WaypointSelectionMode mode, bool loop, string expected)
     {
         EngineHost.Reset();
         var spots = new[] { new Vector3(30f, 0f, 0f), new Vector3(0f, 0f, -30f), new Vector3(-30f, 0f, 0f) };
@@ -245,7 +245,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J23_CurvedFollowerBakesADetourAroundAWallAndDrivesIt()
+    public void CurvedFollowerBakesADetourAroundAWallAndDrivesIt()
     {
         EngineHost.Reset();
         var end = new Vector3(20f, 0f, 20f);
@@ -276,7 +276,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J24_MeteorsAppearJustOffScreenSmallerFasterHeadInAndStayNearTheArea()
+    public void MeteorsAppearJustOffScreenSmallerFasterHeadInAndStayNearTheArea()
     {
         EngineHost.Reset();
         AreaBounds area = null;
@@ -328,7 +328,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J24_MeteorPastAnyFaceOfTheAreaTurnsBackIn()
+    public void MeteorPastAnyFaceOfTheAreaTurnsBackIn()
     {
         EngineHost.Reset();
         var outward = new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
@@ -361,7 +361,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J25_RespawnMaterialProgressRunsZeroToOneThenOriginalMaterialReturns()
+    public void RespawnMaterialProgressRunsZeroToOneThenOriginalMaterialReturns()
     {
         EngineHost.Reset();
         var original = new Material(EngineHost.Shader("Ship/Lit", "_Color")) { name = "Hull" };
@@ -420,7 +420,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J26_CamerasFollowAtAnOffsetAlongXAndCSwapsFirstAndThirdPerson()
+    public void CamerasFollowAtAnOffsetAlongXAndCSwapsFirstAndThirdPerson()
     {
         EngineHost.Reset();
         Transform ship = null, fps = null, tps = null;
@@ -463,7 +463,7 @@ public class WorldTests
     }
 
     [Fact]
-    public void J27_SceneryBobsSpinsPulsesSwaysAndMovesOnSinePaths()
+    public void SceneryBobsSpinsPulsesSwaysAndMovesOnSinePaths()
     {
         EngineHost.Reset();
         Transform station = null, core = null, ring = null, star = null, dummy = null;
