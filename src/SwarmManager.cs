@@ -84,13 +84,13 @@ public class SwarmManager : MonoBehaviour
         // Slots fan across 140 degrees, from -70 to +70. With 5 drones the step is 35, giving
         // angles -70, -35, 0, 35 and 70. A single drone sits at 0.
         float spreadStep = total > 1 ? 140f / (total - 1) : 0f;
-        float angleStep = total > 1 ? -70f + id * spreadStep : 0f;
-        float angleDeg = angleStep * Mathf.Deg2Rad;
+        float angleDeg = total > 1 ? -70f + id * spreadStep : 0f;
+        float angleRad = angleDeg * Mathf.Deg2Rad;
 
-        float x = Mathf.Sin(angleDeg) * formationRadius;
+        float x = Mathf.Sin(angleRad) * formationRadius;
         // Cos is 1 at the centre and about 0.34 at ±70 degrees. The middle drone therefore sits at
         // maxHeightOffset, and with the defaults the outer drones sit at about 2.36.
-        float heightVariation = Mathf.Lerp(minHeightOffset, maxHeightOffset, Mathf.Cos(angleDeg));
+        float heightVariation = Mathf.Lerp(minHeightOffset, maxHeightOffset, Mathf.Cos(angleRad));
 
         // Ids cycle the depth offset through -1.2, 0 and +1.2, so neighbouring drones are
         // staggered front to back.
