@@ -132,33 +132,33 @@ public class CamaraSeguimiento2_5D : MonoBehaviour
         }
 
         // Restricciones horizontales
-        float limiteGizquierdo = minLimites.x + anchura;
+        float limiteIzquierdo = minLimites.x + anchura;
         // The bounds shrink by the half width so the view edges stay inside: with x bounds of
         // -20..50 and a half width of 10.26, the camera x is clamped to -9.74..39.74.
-        float limiteGderecho = maxLimites.x - anchura;
+        float limiteDerecho = maxLimites.x - anchura;
         
         // Restricciones verticales
-        float limiteGarriba = minLimites.y + altura;
-        float limiteGabajo = maxLimites.y - altura;
+        float limiteInferior = minLimites.y + altura;
+        float limiteSuperior = maxLimites.y - altura;
 
         // Si la vista controlada excede físicamente el tamaño total del mapa, encuadrar al centro absoluto
-        if (limiteGizquierdo > limiteGderecho)
+        if (limiteIzquierdo > limiteDerecho)
         {
             // If the view is wider than the bounds, the camera is centered on them instead.
             pos.x = (minLimites.x + maxLimites.x) * 0.5f;
         }
         else
         {
-            pos.x = Mathf.Clamp(pos.x, limiteGizquierdo, limiteGderecho);
+            pos.x = Mathf.Clamp(pos.x, limiteIzquierdo, limiteDerecho);
         }
 
-        if (limiteGarriba > limiteGabajo)
+        if (limiteInferior > limiteSuperior)
         {
             pos.y = (minLimites.y + maxLimites.y) * 0.5f;
         }
         else
         {
-            pos.y = Mathf.Clamp(pos.y, limiteGarriba, limiteGabajo);
+            pos.y = Mathf.Clamp(pos.y, limiteInferior, limiteSuperior);
         }
 
         return pos;
