@@ -22,8 +22,8 @@ public class VehicleWhiskerAvoidance : MonoBehaviour
     public bool HasObstacleAhead()
     {
         bool isBlockedFront = Physics.Raycast(transform.position, transform.forward, centerRayLength, obstacleMask);
-        bool isBlockedRight = Physics.Raycast(transform.position, Quaternion.Euler(0f, -whiskerAngle, 0f) * transform.forward, sideRayLength, obstacleMask);
-        bool isBlockedLeft = Physics.Raycast(transform.position, Quaternion.Euler(0f, whiskerAngle, 0f) * transform.forward, sideRayLength, obstacleMask);
+        bool isBlockedLeft = Physics.Raycast(transform.position, Quaternion.Euler(0f, -whiskerAngle, 0f) * transform.forward, sideRayLength, obstacleMask);
+        bool isBlockedRight = Physics.Raycast(transform.position, Quaternion.Euler(0f, whiskerAngle, 0f) * transform.forward, sideRayLength, obstacleMask);
 
         // Any single hit is enough; distances do not matter here.
         return isBlockedFront || isBlockedRight || isBlockedLeft;
@@ -32,7 +32,7 @@ public class VehicleWhiskerAvoidance : MonoBehaviour
     public Vector3 GetAvoidanceForce()
     {
         Vector3 accumulatedForce = Vector3.zero;
-        bool isFrontalCollision = false;
+        bool isBlockedSide = false;
         float directionBalance = 0f;
 
         // 1. Rayo Frontal Central: Impulso en la dirección de la normal del muro frontal
@@ -51,25 +51,25 @@ public class VehicleWhiskerAvoidance : MonoBehaviour
         }
 
         // 2. Antena Lateral (ángulo negativo)
-        Vector3 rayDirRight = Quaternion.Euler(0f, -whiskerAngle, 0f) * transform.forward;
-        if (Physics.Raycast(transform.position, rayDirRight, out RaycastHit hitR, sideRayLength, obstacleMask))
-        {
-            float sidePowerRight = 1.0f / Mathf.Max(hitR.distance, 0.1f);
-            // Side hits use 1 instead of 1.5, so at equal distance they count two thirds of a
-            // frontal hit.
-            accumulatedForce += transform.right * sidePowerRight; 
-            directionBalance += sidePowerRight; 
-            isFrontalCollision = true;
-        }
-
-        // 3. Antena Lateral (ángulo positivo)
-        Vector3 rayDirLeft = Quaternion.Euler(0f, whiskerAngle, 0f) * transform.forward;
+        Vector3 rayDirLeft = Quaternion.Euler(0f, -whiskerAngle, 0f) * transform.forward;
         if (Physics.Raycast(transform.position, rayDirLeft, out RaycastHit hitL, sideRayLength, obstacleMask))
         {
             float sidePowerLeft = 1.0f / Mathf.Max(hitL.distance, 0.1f);
-            accumulatedForce -= transform.right * sidePowerLeft; // Empuje hacia la izquierda
-            directionBalance -= sidePowerLeft; 
-            isFrontalCollision = true;
+            // Side hits use 1 instead of 1.5, so at equal distance they count two thirds of a
+            // frontal hit.
+            accumulatedForce += transform.right * sidePowerLeft; 
+            directionBalance += sidePowerLeft; 
+            isBlockedSide = true;
+        }
+
+        // 3. Antena Lateral (ángulo positivo)
+        Vector3 rayDirRight = Quaternion.Euler(0f, whiskerAngle, 0f) * transform.forward;
+        if (Physics.Raycast(transform.position, rayDirRight, out RaycastHit hitR, sideRayLength, obstacleMask))
+        {
+            float sidePowerRight = 1.0f / Mathf.Max(hitR.distance, 0.1f);
+            accumulatedForce -= transform.right * sidePowerRight; // Empuje hacia la izquierda
+            directionBalance -= sidePowerRight; 
+            isBlockedSide = true;
         }
 
         // --- COMPORTAMIENTO TOMA DE DECISIÓN DE GIRO ---
@@ -81,7 +81,7 @@ public class VehicleWhiskerAvoidance : MonoBehaviour
         // The fallback push is added when neither angled ray hit, so a frontal-only hit always
         // gets a unit push toward lastAvoidSide on top of the wall normal. It is also added when
         // the summed force nearly cancels, as with two equal side hits.
-        if (!isFrontalCollision || accumulatedForce.sqrMagnitude < 0.05f)
+        if (!isBlockedSide || accumulatedForce.sqrMagnitude < 0.05f)
         {
             accumulatedForce += transform.right * lastAvoidSide * 1.0f; // Maniobra de escuadra segura
         }
