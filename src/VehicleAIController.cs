@@ -109,18 +109,18 @@ public class VehicleAIController : MonoBehaviour
         float steerValue = CalculateSteerAngle(blendMoveTarget);
         // Throttle comes only from the flocking result, which is 1 when no car is near; path and
         // avoidance never change speed.
-        float speedFlux = interaction.speedFactor;
+        float throttle = interaction.speedFactor;
         bool isInteracting = interaction.isHeadOn || interaction.isYielding;
 
         // Si la velocidad permitida es casi nula y no hay interacción con otro coche, frenamos.
-        if (speedFlux < 0.05f && !isInteracting)
+        if (throttle < 0.05f && !isInteracting)
         {
             movement.Brake();
             return;
         }
 
         // Pasar a los indicadores físicos de motores y ruedas
-        movement.SetInputs(speedFlux, steerValue);
+        movement.SetInputs(throttle, steerValue);
     }
 
     private void CheckAntiStuckLogic()

@@ -57,10 +57,10 @@ public class VehicleFlockingSeparation : MonoBehaviour
             // cars beside or behind are ignored.
             if (alignment > 0.5f)
             {
-                float collisionConeAlignment = Vector3.Dot(transform.forward, col.transform.forward);
+                float headingAlignment = Vector3.Dot(transform.forward, col.transform.forward);
 
                 // --- CASO 1: COLISIÓN FRONTAL O DE CRUCE CERRADO ---
-                if (collisionConeAlignment < -0.5f)
+                if (headingAlignment < -0.5f)
                 {
                     result.isHeadOn = true;
                     
@@ -77,7 +77,7 @@ public class VehicleFlockingSeparation : MonoBehaviour
                     }
                 }
                 // --- CASO 2: FRENADO Y ALINEACIÓN TRAS EL COCHE DE DELANTE ---
-                else if (collisionConeAlignment > 0.5f)
+                else if (headingAlignment > 0.5f)
                 {
                     // Maps the gap linearly: 0 at or below minSafeDistance, 1 at detectionRadius.
                     // With the defaults, a gap of 5.75 gives (5.75 - 3.5) / 4.5 = 0.5.
