@@ -65,11 +65,10 @@ public class MeteorWanderingInArea : MonoBehaviour
         {
             // Si está fuera del área, hace un giro más rápido
             Quaternion targetRotation = Quaternion.LookRotation(desiredDirection);
-            // This local hides the rotationSpeed field. The self-spin below still uses the field's
-            // degrees per second, while this value is a Slerp rate: about 0.1 of the remaining
-            // turn per frame at 60 fps when outside.
-            float rotationSpeed = isOut ? 6f : 2f; // Giro rápido cuando está fuera, suave cuando está dentro
-            transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime * rotationSpeed);
+            // Unlike rotationSpeed, which the self-spin below uses in degrees per second, turnRate
+            // is a Slerp rate: about 0.1 of the remaining turn per frame at 60 fps when outside.
+            float turnRate = isOut ? 6f : 2f; // Giro rápido cuando está fuera, suave cuando está dentro
+            transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, Time.deltaTime * turnRate);
         }
 
         // Aplicar movimiento hacia adelante
