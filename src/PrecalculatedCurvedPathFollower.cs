@@ -100,15 +100,15 @@ public class PrecalculatedCurvedPathFollower : MonoBehaviour
                 // Calculamos dos puntos de desvío colocados en perpendicular a la pared detectada
                 Vector3 perpendicularDir = Vector3.Cross(Vector3.up, segmentDir.normalized);
                 
-                Vector3 offsetKneeOut = hit.point + perpendicularDir * obstacleDetourOffset;
-                Vector3 offsetKneeIn = hit.point - perpendicularDir * obstacleDetourOffset;
+                Vector3 rightDetour = hit.point + perpendicularDir * obstacleDetourOffset;
+                Vector3 leftDetour = hit.point - perpendicularDir * obstacleDetourOffset;
 
                 // Evaluamos rápidamente con un CheckSphere cuál punto no se cruza con ningún otro muro o farola en esa zona
-                bool kneeOutOccupied = Physics.CheckSphere(offsetKneeOut, vehicleClearanceRadius, obstacleLayer);
+                bool rightDetourOccupied = Physics.CheckSphere(rightDetour, vehicleClearanceRadius, obstacleLayer);
                 
                 // Only the right-hand point is tested. If it overlaps an obstacle, the left-hand
                 // one is used without a check of its own.
-                Vector3 selectedDetour = kneeOutOccupied ? offsetKneeIn : offsetKneeOut;
+                Vector3 selectedDetour = rightDetourOccupied ? leftDetour : rightDetour;
                 selectedDetour.y = transform.position.y;
 
                 // Incluimos el punto de escape/detour en la lista de control de la curva

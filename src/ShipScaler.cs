@@ -242,10 +242,10 @@ public class ShipScaler : MonoBehaviour
                 center = origin + (worldCenter - origin) * invFactor;
                 // Combined world scale the collider would have at full size; absolute values keep
                 // the half-extents positive under mirrored scales.
-                Vector3 unionScale = t.lossyScale * invFactor;
+                Vector3 grownScale = t.lossyScale * invFactor;
                 worldHalfExtents = Vector3.Scale(
                     local.extents,
-                    new Vector3(Mathf.Abs(unionScale.x), Mathf.Abs(unionScale.y), Mathf.Abs(unionScale.z)));
+                    new Vector3(Mathf.Abs(grownScale.x), Mathf.Abs(grownScale.y), Mathf.Abs(grownScale.z)));
                 orientation = t.rotation;
             }
             else
