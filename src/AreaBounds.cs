@@ -6,15 +6,15 @@ using UnityEngine;
 
 public class AreaBounds : MonoBehaviour
 {
-    public UnityEngine.Vector3 boundsSize = new UnityEngine.Vector3(25f, 15f, 60f);
-    public UnityEngine.Color gizmoColor = UnityEngine.Color.cyan;
+    public Vector3 boundsSize = new Vector3(25f, 15f, 60f);
+    public Color gizmoColor = Color.cyan;
 
-    public UnityEngine.Vector3 GetMinBounds()
+    public Vector3 GetMinBounds()
     {
         return transform.position - (boundsSize / 2f);
     }
 
-    public UnityEngine.Vector3 GetMaxBounds()
+    public Vector3 GetMaxBounds()
     {
         return transform.position + (boundsSize / 2f);
     }

@@ -69,8 +69,7 @@ public static class BallisticPredictor
         {
             return false;
         }
-        float v = speed;
-        float vSq = v * v;
+        float vSq = speed * speed;
         // Solves tan(angle) = (v^2 ± sqrt(v^4 - g(g d^2 + 2 h v^2))) / (g d); the results are in
         // radians. Example: d 40, h 0, v 20, g 10 gives inside 0, so both angles are atan(1) = 45
         // degrees.

@@ -102,8 +102,6 @@ public class MeteorSpawnerWander : MonoBehaviour
         // The viewport z is a distance from the camera in world units, so every meteor starts
         // distanceFromCamera ahead.
         Vector3 viewportPosition = new Vector3(viewportX, viewportY, distanceFromCamera);
-        Vector3 worldPosition = mainCamera.ViewportToWorldPoint(viewportPosition);
-
-        return worldPosition;
+        return mainCamera.ViewportToWorldPoint(viewportPosition);
     }
 }
