@@ -15,7 +15,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// AudioManager - Singleton global que centraliza la música y efectos sonoros del juego.
 /// Usa AudioMixerGroups (Master/Music/SFX) y expone los volúmenes como exposed parameters
-/// (MasterVol, MusicVol, SFXVol) para que el AudioSettingsUI pueda controlar cada bus por separado.
+/// (MasterVol, MusicVol, SFXVol) para que el OptionsMenu pueda controlar cada bus por separado.
 /// Garantiza que persista entre escenas (DontDestroyOnLoad) y cambia la música según el GameState.
 /// </summary>
 [RequireComponent(typeof(AudioSource))]

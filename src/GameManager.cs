@@ -155,7 +155,7 @@ public class GameManager : MonoBehaviour
     /// <summary>
     /// Carga una escena a través de la pantalla Loading.
     /// La escena destino se guarda en PlayerPrefs para que
-    /// LoadingSceneManager pueda recuperarla.
+    /// LoadingScreen pueda recuperarla.
     /// </summary>
     public void LoadSceneViaLoading(string sceneName)
     {
